@@ -26,7 +26,7 @@ public class CleanupInspect
         object geom = null;
         // Only one branch of the type checks below can match a given entity; anything else is
         // exported with null geometry. Polyline points keep only X and Y, so elevation is dropped.
-        if (ent is Polyline p) geom = new { closed = p.Closed, pts = Enumerable.Range(0,p.NumberOfVertices).Select(i=>new[]{p.GetPoint2dAt(i).X,p.GetPoint2dAt(i).Y}) };
+        if (ent is Polyline p) geom = new { closed = p.Closed, pts = Enumerable.Range(0,p.NumberOfVertices).Select(i=>new[]{p.GetPoint2dAt(i).X,p.GetPoint2dAt(i).Y}).ToArray() };
         if (ent is Line l) geom = new { start=new[]{l.StartPoint.X,l.StartPoint.Y}, end=new[]{l.EndPoint.X,l.EndPoint.Y} };
         // Добавьте текстовые объекты
 if (ent is Autodesk.AutoCAD.DatabaseServices.DBText text)

@@ -40,8 +40,7 @@ public class ReviewActualRoad
                 // SaveAs below.
                 database.CloseInput(true);
                 // Persistence and export run against the working database, so each opened copy is
-                // made current before it is read; the finally block restores the caller's
-                // database.
+                // made current before it is read, and the caller's again when its work is done.
                 HostApplicationServices.WorkingDatabase = database;
                 using (Transaction transaction = database.TransactionManager.StartTransaction())
                 {
@@ -65,6 +64,7 @@ public class ReviewActualRoad
                     transaction.Commit();
                 }
                 database.SaveAs(dwg, DwgVersion.AC1032);
+                HostApplicationServices.WorkingDatabase = previous;
             }
 
             // A fresh database reads the saved file back, so the arrow check tests what was
@@ -98,6 +98,7 @@ public class ReviewActualRoad
                 File.WriteAllLines(Path.Combine(directory, "actual-road-results.txt"),
                     new[] { "PASS: saved/reloaded north-05 in actual road project and exported coordinate-clearance review sheets." }
                         .Concat(issues));
+                HostApplicationServices.WorkingDatabase = previous;
             }
         }
         catch (System.Exception ex)

@@ -47,7 +47,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
   public class DBObject
   {
     public Handle Handle;
-    [JsonIgnore] public Database Database { get; internal set; }
+    internal Database Database;
   }
 
   public class Entity : DBObject

@@ -28,7 +28,6 @@ public class CleanupInspect
         // exported with null geometry. Polyline points keep only X and Y, so elevation is dropped.
         if (ent is Polyline p) geom = new { closed = p.Closed, pts = Enumerable.Range(0,p.NumberOfVertices).Select(i=>new[]{p.GetPoint2dAt(i).X,p.GetPoint2dAt(i).Y}).ToArray() };
         if (ent is Line l) geom = new { start=new[]{l.StartPoint.X,l.StartPoint.Y}, end=new[]{l.EndPoint.X,l.EndPoint.Y} };
-        // Добавьте текстовые объекты
 if (ent is Autodesk.AutoCAD.DatabaseServices.DBText text)
     geom = new { text = text.TextString, pt = new [] { text.Position.X, text.Position.Y } };
 
